@@ -201,9 +201,11 @@ public static class Scenes
         return Add<FloatyText>(floaty, "fadeTime", 1f, "translation", new Vector3(0f, 100f * size, 0f), "offset", new Vector3(0f, 20f, 0f)).gameObject;
     });
 
+    // The prefab's root holds the mower, its trails are made beside it.
     private static GameObject Character(string name, bool isPlayer) => Engine.Prefab(() =>
     {
-        GameObject root = new GameObject(name);
+        GameObject prefab = new GameObject(name);
+        GameObject root = Obj("Mower", prefab.transform);
         MeshRenderer body = Mesh(root, Vector3.one, Color.white, Color.white);
         root.AddComponent<Rigidbody>();
         Box(root, Vector3.one);
@@ -240,7 +242,7 @@ public static class Scenes
             character.Set("maxTimeFollowingCharacter", 6f).Set("levelCapToFollowCharacter", 10)
                 .Set("probabilityToFollowCharacter", 0.5f).Set("levelCapToStayInnerArea", 2);
         }
-        return root;
+        return prefab;
     });
 
     // A full map: ground, spawn groups, areas, two gardens, pick-ups of every level, something between camera and player, a terrain.

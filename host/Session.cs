@@ -108,25 +108,25 @@ public class Session
 
     private string NotOnScreen(string name) => name + " is not on screen\n";
 
-    private static IEnumerable<Transform> Shown(Transform t)
+    // The active objects of the UI, in hierarchy order; with panelsOnly, none inside a copy of a prefab.
+    private static List<Transform> Shown(Transform t, bool panelsOnly = false, List<Transform> shown = null)
     {
-        if (t.gameObject.activeSelf)
+        shown = shown ?? new List<Transform>();
+        if (t.gameObject.activeSelf && !(panelsOnly && t.gameObject.name.EndsWith("(Clone)")))
         {
-            yield return t;
+            shown.Add(t);
             foreach (Transform child in t)
             {
-                foreach (Transform shown in Shown(child))
-                {
-                    yield return shown;
-                }
+                Shown(child, panelsOnly, shown);
             }
         }
+        return shown;
     }
 
     private IEnumerable<T> Controls<T>(string name) =>
         Shown(Singleton.Get<GameUI>().transform).Where(t => t.gameObject.name == name).SelectMany(t => t.GetComponents<T>());
 
-    private string Panels() => string.Join(",", Shown(Singleton.Get<GameUI>().transform).Select(t => t.gameObject.name).Where(n => !n.EndsWith("(Clone)")));
+    private string Panels() => string.Join(",", Shown(Singleton.Get<GameUI>().transform, true).Select(t => t.gameObject.name));
 
     // The state and mode, the characters in the world, then the UI's texts, fields, buttons and toggles in hierarchy order.
     public string Screen()
@@ -151,7 +151,8 @@ public class Session
                 }
                 else if (c is Button || c is Toggle)
                 {
-                    screen.Append($"[{t.gameObject.name}]\n");
+                    Sprite sprite = t.GetComponent<Image>()?.sprite;
+                    screen.Append($"[{t.gameObject.name}]{(sprite != null ? " " + sprite.name : "")}\n");
                 }
             }
         }

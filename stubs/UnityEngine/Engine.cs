@@ -12,6 +12,7 @@ namespace UnityEngine
     public static class Engine
     {
         public const float FrameTime = 1f / 60f;
+        public static double[] T = new double[6];
 
         internal class Routine
         {
@@ -30,10 +31,12 @@ namespace UnityEngine
         internal static List<Routine> routines = new List<Routine>();
         internal static bool makingPrefab;
         internal static bool building;
+        private static bool dirty;
         internal static int frame;
         internal static double time;
         internal static AsyncOperation loading;
         private static readonly Dictionary<string, Action> builders = new Dictionary<string, Action>();
+        private static readonly Dictionary<Type, List<FieldInfo>> fields = new Dictionary<Type, List<FieldInfo>>();
         private static readonly Dictionary<(Type, string), MethodInfo> methods = new Dictionary<(Type, string), MethodInfo>();
 
         public static string SceneName { get; private set; }
@@ -142,9 +145,13 @@ namespace UnityEngine
                 }
             }
             RemoteSettings.RaiseOnce();
+            var sw = System.Diagnostics.Stopwatch.StartNew();
             Send("FixedUpdate");
+            T[0] += sw.Elapsed.TotalMilliseconds; sw.Restart();
             Physics.Simulate(FrameTime);
+            T[1] += sw.Elapsed.TotalMilliseconds; sw.Restart();
             Send("Update");
+            T[2] += sw.Elapsed.TotalMilliseconds; sw.Restart();
             foreach (Routine r in routines.ToList())
             {
                 if (!r.owner)
@@ -156,8 +163,12 @@ namespace UnityEngine
                     routines.Remove(r);
                 }
             }
+            T[3] += sw.Elapsed.TotalMilliseconds; sw.Restart();
             Send("LateUpdate");
+            T[4] += sw.Elapsed.TotalMilliseconds; sw.Restart();
             EndOfFrame();
+            T[5] += sw.Elapsed.TotalMilliseconds; sw.Restart();
+            if (frame % 600 == 0) Console.Error.WriteLine("TIMES " + string.Join(" ", T.Select(x => (int)x)));
         }
 
         private static void EndOfFrame()
@@ -180,6 +191,11 @@ namespace UnityEngine
 
         private static void Compact()
         {
+            if (!dirty)
+            {
+                return;
+            }
+            dirty = false;
             objects.RemoveAll(o => o.destroyed);
             behaviours.RemoveAll(c => c.destroyed);
             cameras.RemoveAll(c => c.destroyed);
@@ -235,6 +251,7 @@ namespace UnityEngine
                 }
             }
             o.destroyed = true;
+            dirty = true;
         }
 
         internal static void Register(Component c)
@@ -370,12 +387,9 @@ namespace UnityEngine
             {
                 if (pair.Key is Component from && !(from is Transform))
                 {
-                    for (Type t = from.GetType(); t != typeof(Component); t = t.BaseType)
+                    foreach (FieldInfo f in Fields(from.GetType()))
                     {
-                        foreach (FieldInfo f in t.GetFields(BindingFlags.DeclaredOnly | BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic))
-                        {
-                            f.SetValue(pair.Value, Remap(f.GetValue(from), map));
-                        }
+                        f.SetValue(pair.Value, Remap(f.GetValue(from), map));
                     }
                     (pair.Value as Renderer)?.OwnMaterials();
                     Register((Component)pair.Value);
@@ -389,6 +403,20 @@ namespace UnityEngine
             }
             Wake(copy);
             return (T)map[original];
+        }
+
+        // The fields a copy takes: those of the component's class and its bases, down to Component.
+        private static List<FieldInfo> Fields(Type type)
+        {
+            if (!fields.TryGetValue(type, out List<FieldInfo> list))
+            {
+                list = fields[type] = new List<FieldInfo>();
+                for (Type t = type; t != typeof(Component); t = t.BaseType)
+                {
+                    list.AddRange(t.GetFields(BindingFlags.DeclaredOnly | BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic));
+                }
+            }
+            return list;
         }
 
         private static GameObject CopyTree(GameObject source, Dictionary<Object, Object> map)

@@ -121,9 +121,31 @@ namespace UnityEngine
             return c;
         }
 
-        public T GetComponent<T>() => components.Where(c => !c.destroyed).OfType<T>().FirstOrDefault();
+        public T GetComponent<T>()
+        {
+            foreach (Component c in components)
+            {
+                if (!c.destroyed && c is T found)
+                {
+                    return found;
+                }
+            }
+            return default;
+        }
+
         public T[] GetComponents<T>() => components.Where(c => !c.destroyed).OfType<T>().ToArray();
-        public T GetComponentInChildren<T>() => GetComponentsInChildren<T>().FirstOrDefault();
+        public T GetComponentInChildren<T>()
+        {
+            T found = GetComponent<T>();
+            foreach (Transform child in transform.children)
+            {
+                if (found == null && child.gameObject.activeInHierarchy)
+                {
+                    found = child.gameObject.GetComponentInChildren<T>();
+                }
+            }
+            return found;
+        }
 
         // This object's components, then those of its active children, depth first.
         public T[] GetComponentsInChildren<T>()

@@ -56,11 +56,10 @@ namespace UnityEngine
 
     public static class Physics
     {
-        internal static HashSet<(Collider, Collider)> contacts = new HashSet<(Collider, Collider)>();
-        internal static HashSet<(Collider, Collider)> ignored = new HashSet<(Collider, Collider)>();
+        internal static Dictionary<long, (Collider, Collider)> contacts = new Dictionary<long, (Collider, Collider)>();
+        internal static HashSet<long> ignored = new HashSet<long>();
 
-        private static (Collider, Collider) Pair(Collider a, Collider b) =>
-            a.id <= b.id ? (a, b) : (b, a);
+        private static long Pair(Collider a, Collider b) => a.id < b.id ? ((long)a.id << 32) | (uint)b.id : ((long)b.id << 32) | (uint)a.id;
 
         public static void IgnoreCollision(Collider a, Collider b, bool ignore = true)
         {
@@ -86,29 +85,29 @@ namespace UnityEngine
                     rb.nextRotation = null;
                 }
             }
-            HashSet<(Collider, Collider)> now = new HashSet<(Collider, Collider)>();
-            List<(Collider, Rigidbody)> all = Live().Select(c => (c, c.body)).ToList();
-            foreach (Rigidbody rb in Engine.bodies.ToList())
+            Dictionary<long, (Collider, Collider)> now = new Dictionary<long, (Collider, Collider)>();
+            List<(Collider, Rigidbody, Bounds)> all = Live().Select(c => (c, c.body, c.bounds)).ToList();
+            foreach ((Collider a, Rigidbody rb, Bounds ab) in all.Where(x => !(x.Item2 is null)).ToList())
             {
-                foreach (Collider a in rb.GetComponentsInChildren<Collider>())
+                foreach ((Collider b, Rigidbody other, Bounds bb) in all)
                 {
-                    foreach ((Collider b, Rigidbody other) in all)
+                    if (ReferenceEquals(other, rb) || !ab.Intersects(bb))
                     {
-                        (Collider, Collider) pair = Pair(a, b);
-                        if (!Engine.Live(a) || !a.enabled || !Engine.Live(b) || !b.enabled || other == rb
-                            || now.Contains(pair) || ignored.Contains(pair) || !a.bounds.Intersects(b.bounds))
-                        {
-                            continue;
-                        }
-                        now.Add(pair);
-                        if (!contacts.Contains(pair))
-                        {
-                            Enter(a, b);
-                        }
+                        continue;
+                    }
+                    long pair = Pair(a, b);
+                    if (!a.enabled || !b.enabled || a.destroyed || b.destroyed || now.ContainsKey(pair) || ignored.Contains(pair))
+                    {
+                        continue;
+                    }
+                    now[pair] = (a, b);
+                    if (!contacts.ContainsKey(pair))
+                    {
+                        Enter(a, b);
                     }
                 }
             }
-            foreach ((Collider a, Collider b) in contacts.Where(p => !now.Contains(p)))
+            foreach ((Collider a, Collider b) in contacts.Where(p => !now.ContainsKey(p.Key)).Select(p => p.Value))
             {
                 if ((a.isTrigger || b.isTrigger) && Engine.Live(a) && a.enabled && Engine.Live(b) && b.enabled)
                 {
