@@ -219,7 +219,7 @@ public static class Scenes
         };
         CharacterController character = isPlayer ? root.AddComponent<Player>() : root.AddComponent<Enemy>();
         character.Set("trailPrefab", Engine.Prefab(() => new GameObject("Trail")).AddComponent<TrailRenderer>())
-            .Set("initialSpeed", new List<float> { 5f, 6f, 5f }).Set("trailLocation", Obj("TrailLocation", t, new Vector3(0f, 0f, -0.5f)).transform)
+            .Set("initialSpeed", isPlayer ? new List<float> { 5f, 6f, 5f } : new List<float> { 2.5f, 2.5f, 2.5f }).Set("trailLocation", Obj("TrailLocation", t, new Vector3(0f, 0f, -0.5f)).transform)
             .Set("trailHeight", 0.01f).Set("grassCutFX", Obj("GrassCutFX", t).AddComponent<ParticleSystem>()).Set("initialLevel", 1)
             .Set("scaleIncreasePerLevel", 0.3f).Set("massIncreasePerLevel", 1f).Set("speedIncreasePerLevel", new List<float> { 0.3f, 0.3f, 0.3f })
             .Set("uiOffsetYIncreasePerLevel", 0.3f).Set("uiOffsetZIncreasePerLevel", 0.1f).Set("uiOffsetScaleIncreasePerLevel", 0.1f)
@@ -245,7 +245,7 @@ public static class Scenes
         return prefab;
     });
 
-    // A full map: ground, spawn groups, areas, two gardens, pick-ups of every level, something between camera and player, a terrain.
+    // A full map: ground, spawn groups, areas, two gardens, pick-ups of every level, walls, something between camera and player, a terrain.
     private static void Map(int index)
     {
         float size = MapSizes[index];
@@ -258,7 +258,7 @@ public static class Scenes
         MeshRenderer inner = Mesh(Obj("InnerArea", m), new Vector3(size / 2f, 1f, size / 2f));
         MeshRenderer outer = Mesh(Obj("OuterArea", m), new Vector3(size * 0.9f, 1f, size * 0.9f));
         inner.enabled = outer.enabled = false;
-        List<Vector3> spawns = Enumerable.Range(0, 8).Select(i => new Vector3(-35f + 10f * i, 0f, -20f)).ToList();
+        List<Vector3> spawns = Enumerable.Range(0, 24).Select(i => new Vector3(-44f + 8f * (i % 12), 0f, -20f - 6f * (i / 12))).ToList();
         Add<Scene>(new GameObject("Scene"), "gameCamera", Add<GameCamera>(camera, "amountToZoomOutPerLevel", 2f),
             "map", Add<Map>(mapObject, "mapMesh", Mesh(Obj("Ground", m, new Vector3(0f, -0.5f, 0f)), new Vector3(size, 0.1f, size)),
                 "spawnLocations", new[] { "Classic", "Solo", "Battle" }.Select(mode => SpawnGroup(mode, m, spawns)).ToList(),
@@ -295,7 +295,18 @@ public static class Scenes
             PickUp(kinds[level - 1], level, new Vector3(-size / 2f + 4f + 3f * level, 0f, size / 2f - 3f));
         }
 
-        GameObject canopy = Obj("Canopy", null, new Vector3(0f, 7f, spawns[0].z - 5f));
+        // Walls on the obstacle layer turn the enemies back at the edges.
+        for (int side = 0; side < 4; side++)
+        {
+            Vector3 normal = Quaternion.Euler(0f, 90f * side, 0f) * Vector3.forward;
+            GameObject wall = Obj("Wall", null, normal * (size / 2f + 1f));
+            wall.layer = 13;
+            Vector3 extent = side % 2 == 0 ? new Vector3(size + 4f, 2f, 2f) : new Vector3(2f, 2f, size + 4f);
+            Mesh(wall, extent);
+            Box(wall, extent);
+        }
+
+        GameObject canopy = Obj("Canopy", null, new Vector3(0f, 7f, -25f));
         canopy.layer = 11;
         Mesh(canopy, new Vector3(size, 1f, 2f), Rgb(0x2E7D32));
         Box(canopy, new Vector3(size, 1f, 2f));

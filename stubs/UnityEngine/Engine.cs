@@ -12,7 +12,6 @@ namespace UnityEngine
     public static class Engine
     {
         public const float FrameTime = 1f / 60f;
-        public static double[] T = new double[6];
 
         internal class Routine
         {
@@ -65,7 +64,7 @@ namespace UnityEngine
             Random.generator = new System.Random(1);
             Input.Reset();
             PlayerPrefs.Load();
-            RemoteSettings.raised = false;
+            RemoteSettings.Reset();
         }
 
         public static void Load(string scene)
@@ -145,13 +144,9 @@ namespace UnityEngine
                 }
             }
             RemoteSettings.RaiseOnce();
-            var sw = System.Diagnostics.Stopwatch.StartNew();
             Send("FixedUpdate");
-            T[0] += sw.Elapsed.TotalMilliseconds; sw.Restart();
             Physics.Simulate(FrameTime);
-            T[1] += sw.Elapsed.TotalMilliseconds; sw.Restart();
             Send("Update");
-            T[2] += sw.Elapsed.TotalMilliseconds; sw.Restart();
             foreach (Routine r in routines.ToList())
             {
                 if (!r.owner)
@@ -163,12 +158,8 @@ namespace UnityEngine
                     routines.Remove(r);
                 }
             }
-            T[3] += sw.Elapsed.TotalMilliseconds; sw.Restart();
             Send("LateUpdate");
-            T[4] += sw.Elapsed.TotalMilliseconds; sw.Restart();
             EndOfFrame();
-            T[5] += sw.Elapsed.TotalMilliseconds; sw.Restart();
-            if (frame % 600 == 0) Console.Error.WriteLine("TIMES " + string.Join(" ", T.Select(x => (int)x)));
         }
 
         private static void EndOfFrame()

@@ -112,6 +112,12 @@ namespace UnityEngine
 
         public static event Action<bool, bool, int> Completed;
 
+        internal static void Reset()
+        {
+            raised = false;
+            Completed = null;
+        }
+
         internal static void RaiseOnce()
         {
             if (!raised)
