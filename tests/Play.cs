@@ -1,0 +1,47 @@
+using System;
+using System.IO;
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+// A new start of the game with no PlayerPrefs, driven as a user drives it; standard error is kept as the log.
+public abstract class Play : IDisposable
+{
+    private readonly TextWriter error = Console.Error;
+    protected readonly StringWriter Log = new StringWriter();
+    protected Session Session;
+
+    protected Play()
+    {
+        Console.SetError(Log);
+        PlayerPrefs.DeleteAll();
+    }
+
+    protected Game Game => Session.Game;
+
+    protected string Start(bool debug = false)
+    {
+        Session = new Session(debug);
+        return Session.Screen();
+    }
+
+    protected string Do(params string[] commands) => string.Concat(commands.Select(c => Session.Do(c)));
+
+    // Starts a match and steers in lanes across the map, keeping to fresh grass, until the match has ended.
+    protected string PlayLanes()
+    {
+        string shown = Do("tap startButton", "wait 3");
+        for (int lane = 0; lane < 3; lane++)
+        {
+            shown += Do("drag 300 0", "wait 10", "drag 0 300", "wait 0.5", "drag -300 0", "wait 10", "drag 0 300", "wait 0.5");
+        }
+        return shown;
+    }
+
+    public void Dispose()
+    {
+        Console.SetError(error);
+    }
+}
