@@ -306,10 +306,11 @@ public static class Scenes
             Box(wall, extent);
         }
 
-        GameObject canopy = Obj("Canopy", null, new Vector3(0f, 7f, -25f));
+        // Tree tops over the spawn rows, between the camera and the player.
+        GameObject canopy = Obj("Canopy", null, new Vector3(0f, 7f, -28f));
         canopy.layer = 11;
-        Mesh(canopy, new Vector3(size, 1f, 2f), Rgb(0x2E7D32));
-        Box(canopy, new Vector3(size, 1f, 2f));
+        Mesh(canopy, new Vector3(size, 1f, 8f), Rgb(0x2E7D32));
+        Box(canopy, new Vector3(size, 1f, 8f));
 
         GameObject terrain = Obj("Terrain", null, new Vector3(-size / 2f, -0.5f, -size / 2f));
         terrain.AddComponent<Terrain>().terrainData = Engine.TerrainData(64, 2, new Vector3(size, 10f, size));
