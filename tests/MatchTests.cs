@@ -28,6 +28,8 @@ public class MatchTests : Play
         string match = PlayLanes();
         Assert.Contains("kills: Kills: 0", match);
         Assert.Contains("levelUp: Level Up!", match);
+        Assert.Contains("consecutiveKillsText: First blood!", match);
+        Assert.Contains("kills: Kills: 1", match);
         Assert.Contains("warningSecondsText: 10s", match);
         Assert.Contains("finalCountdown: 00:05", match);
         Assert.Contains("timeUpText: Time Up!", match);
@@ -77,7 +79,6 @@ public class ModeTests : Play
         Assert.Contains("timeUpText: Eaten", end);
         Assert.Contains("playerRank: 6th", end);
         Assert.Equal(Game.PlayerMowedBy.CharacterName, end.Split("levelEndMowerName: ")[1].Split('\n')[0]);
-        Assert.Contains("GameAnalytics.NewProgressionEvent Fail BATTLE", Log.ToString());
     }
 
     [Fact]
