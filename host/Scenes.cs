@@ -103,7 +103,7 @@ public static class Scenes
             "characterColours", new[] { 0xFFFFFF, 0xF44336, 0x2196F3, 0xFFEB3B, 0x9C27B0, 0xFF9800, 0x00BCD4, 0x795548 }.Select(Rgb).ToList(),
             "debugShowCharacterLevels", debug, "pointerPrefab", PointerPrefab(), "numberPlaysBeforeInterstitials", 2,
             "levelUpDataPerMode", Enumerable.Repeat(new Game.QuadraticEquation { a = 20, b = 40, c = 0 }, 3).ToList(),
-            "gameDuration", new List<float> { 60f, 60f, 90f }, "numEnemies", new List<int> { 5, 0, 5 },
+            "gameDuration", new List<float> { 60f, 60f, 60f }, "numEnemies", new List<int> { 5, 0, 5 },
             "cheatSettings", new List<Game.CheatSettings>
             {
                 new Game.CheatSettings { useCheat = true, levelToStartCheat = 2, levelToFinishCheat = 5, numEnemiesToApplyCheat = 2, extraScorePercentage = 0.1f },
