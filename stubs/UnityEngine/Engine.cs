@@ -94,11 +94,6 @@ namespace UnityEngine
             }
         }
 
-        public static void Wait(float seconds)
-        {
-            Step((int)Math.Round(seconds / FrameTime));
-        }
-
         public static void Press(Vector3 position)
         {
             Input.mousePosition = position;
