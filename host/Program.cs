@@ -12,7 +12,14 @@ public static class Program
         while ((line = Console.ReadLine()) != null)
         {
             Console.WriteLine("> " + line);
-            Console.Write(session.Do(line));
+            try
+            {
+                Console.Write(session.Do(line));
+            }
+            catch (Exception e) when (e is FormatException || e is IndexOutOfRangeException)
+            {
+                Console.Write(Session.Help);
+            }
         }
     }
 }

@@ -24,6 +24,8 @@ public class Session
         Engine.Step();
     }
 
+    public const string Help = "Commands: tap NAME [N], type NAME TEXT, slide NAME VALUE, drag DX DY, release, wait SECONDS\n";
+
     public Game Game => Singleton.Get<Game>();
 
     // One command, as typed; returns what it shows.
@@ -71,9 +73,10 @@ public class Session
                 slider.value = float.Parse(words[2], CultureInfo.InvariantCulture);
                 break;
             case "drag":
+                Vector3 move = new Vector3(float.Parse(words[1], CultureInfo.InvariantCulture), float.Parse(words[2], CultureInfo.InvariantCulture), 0f);
                 Engine.Press(Centre);
                 Engine.Step();
-                Engine.Move(Centre + new Vector3(float.Parse(words[1], CultureInfo.InvariantCulture), float.Parse(words[2], CultureInfo.InvariantCulture), 0f));
+                Engine.Move(Centre + move);
                 break;
             case "release":
                 Engine.Lift();
@@ -81,7 +84,7 @@ public class Session
             case "wait":
                 return Wait(float.Parse(name, CultureInfo.InvariantCulture));
             default:
-                return "Commands: tap NAME [N], type NAME TEXT, slide NAME VALUE, drag DX DY, release, wait SECONDS\n";
+                return Help;
         }
         Engine.Step();
         return Screen();
