@@ -360,7 +360,7 @@ namespace UnityEngine
         }
 
         // Copies a whole object tree: fields copied, references into the original tree pointing to the copies, lists copied.
-        internal static T Clone<T>(T original, Transform parent, bool placed, Tuple<Vector3, Quaternion> place) where T : Object
+        internal static T Clone<T>(T original, Transform parent, Tuple<Vector3, Quaternion> place) where T : Object
         {
             GameObject source = original as GameObject ?? ((Component)(Object)original).gameObject;
             Dictionary<Object, Object> map = new Dictionary<Object, Object>();
@@ -382,7 +382,7 @@ namespace UnityEngine
                 }
             }
             copy.transform.SetParent(parent, false);
-            if (placed)
+            if (place != null)
             {
                 copy.transform.position = place.Item1;
                 copy.transform.rotation = place.Item2;
@@ -412,10 +412,12 @@ namespace UnityEngine
             copy.layer = source.layer;
             map[source] = copy;
             Transform from = source.transform;
-            Transform to = from is RectTransform rect ? copy.AddComponent<RectTransform>() : copy.transform;
-            if (to is RectTransform toRect)
+            Transform to = copy.transform;
+            if (from is RectTransform rect)
             {
-                toRect.rect = ((RectTransform)from).rect;
+                RectTransform toRect = copy.AddComponent<RectTransform>();
+                toRect.rect = rect.rect;
+                to = toRect;
             }
             to.localPosition = from.localPosition;
             to.localRotation = from.localRotation;

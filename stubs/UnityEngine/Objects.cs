@@ -38,10 +38,10 @@ namespace UnityEngine
         public override bool Equals(object o) => o is Object other && this == other;
         public override int GetHashCode() => base.GetHashCode();
 
-        public static T Instantiate<T>(T original) where T : Object => Engine.Clone(original, null, false, null);
-        public static T Instantiate<T>(T original, Transform parent) where T : Object => Engine.Clone(original, parent, false, null);
+        public static T Instantiate<T>(T original) where T : Object => Engine.Clone(original, null, null);
+        public static T Instantiate<T>(T original, Transform parent) where T : Object => Engine.Clone(original, parent, null);
         public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object =>
-            Engine.Clone(original, null, true, Tuple.Create(position, rotation));
+            Engine.Clone(original, null, Tuple.Create(position, rotation));
 
         public static void Destroy(Object o)
         {
@@ -134,14 +134,16 @@ namespace UnityEngine
         }
 
         public T[] GetComponents<T>() => components.Where(c => !c.destroyed).OfType<T>().ToArray();
+
         public T GetComponentInChildren<T>()
         {
             T found = GetComponent<T>();
-            foreach (Transform child in transform.children)
+            for (int i = 0; found == null && i < transform.children.Count; i++)
             {
-                if (found == null && child.gameObject.activeInHierarchy)
+                GameObject child = transform.children[i].gameObject;
+                if (child.activeInHierarchy)
                 {
-                    found = child.gameObject.GetComponentInChildren<T>();
+                    found = child.GetComponentInChildren<T>();
                 }
             }
             return found;

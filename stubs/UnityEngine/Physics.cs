@@ -103,7 +103,7 @@ namespace UnityEngine
                     now[pair] = (a, b);
                     if (!contacts.ContainsKey(pair))
                     {
-                        Enter(a, b);
+                        Enter(a, ab, b, bb);
                     }
                 }
             }
@@ -121,7 +121,7 @@ namespace UnityEngine
         // A body's messages go to the object holding the Rigidbody.
         private static GameObject Receiver(Collider c) => c.body != null ? c.body.gameObject : c.gameObject;
 
-        private static void Enter(Collider a, Collider b)
+        private static void Enter(Collider a, Bounds ba, Collider b, Bounds bb)
         {
             if (a.isTrigger || b.isTrigger)
             {
@@ -129,8 +129,6 @@ namespace UnityEngine
                 Engine.SendTo(Receiver(b), "OnTriggerEnter", a);
                 return;
             }
-            Bounds ba = a.bounds;
-            Bounds bb = b.bounds;
             Vector3 min = new Vector3(System.Math.Max(ba.min.x, bb.min.x), System.Math.Max(ba.min.y, bb.min.y), System.Math.Max(ba.min.z, bb.min.z));
             Vector3 max = new Vector3(System.Math.Min(ba.max.x, bb.max.x), System.Math.Min(ba.max.y, bb.max.y), System.Math.Min(ba.max.z, bb.max.z));
             Vector3 point = (min + max) / 2f;
