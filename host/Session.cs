@@ -66,7 +66,7 @@ public class Session
                 break;
             case "slide":
                 Slider slider = Controls<Slider>(name).FirstOrDefault();
-                if (slider == null || words.Length < 3)
+                if (slider == null)
                 {
                     return NotOnScreen(name);
                 }

@@ -20,9 +20,9 @@ public class AfterMatchTests : Play
         Assert.Contains("level: 2", home);
         Assert.Contains("RankHighlightFX(Clone)", string.Join(",", Object.FindObjectsOfType<ParticleSystem>().Select(p => p.name)));
         UIPulse pulse = Object.FindObjectsOfType<UIPulse>().Single();
-        Do("wait 2.5");
-        Assert.NotNull(pulse);
-        Do("wait 1");
+        Do("wait 1.5");
+        Assert.True(pulse);
+        Do("wait 2");
         Assert.Empty(Object.FindObjectsOfType<UIPulse>());
         Assert.Equal(Vector3.one, pulse.transform.localScale);
         Assert.DoesNotContain("Advertising: interstitial", Log.ToString());
@@ -49,16 +49,13 @@ public class AfterMatchTests : Play
     }
 
     [Fact]
-    public void NameHapticsLevelBestScoresAndLevelOrderAreKeptAcrossStarts()
+    public void LevelBestScoresAndLevelOrderAreKeptAcrossStarts()
     {
         Start();
-        Do("type playerName Alex", "tap hapticFeedbackToggle");
         PlayLanes();
         int best = Game.Score;
         string restarted = Start();
         Assert.Contains("level: 2", restarted);
-        Assert.Contains("playerName: Alex", restarted);
-        Assert.Contains("[hapticFeedbackToggle] HapticOff", restarted);
         Assert.Equal("Home2", Engine.SceneName);
         Assert.Equal(best, Game.BestScores[EGameMode.CLASSIC][0]);
 

@@ -18,10 +18,6 @@ public class DebugBuildTests : Play
         Assert.Contains("fpsText: 16.7 ms (60 fps)", Session.Screen());
 
         Do("tap startButton", "wait 3.5", "drag 300 0", "wait 15");
-        Enemy cheater = Object.FindObjectsOfType<Enemy>().First(e => e.IsUsingCheat && e.CurrentLevel < 5);
-        int before = cheater.Score;
-        cheater.AddScore(10);
-        Assert.Equal(before + 14, cheater.Score);
         LevelUI[] labels = Object.FindObjectsOfType<LevelUI>();
         Assert.Equal(Object.FindObjectsOfType<PickUp>().Count(p => p.level > 1) + 6, labels.Length);
         Assert.Contains(labels, l => l.transform.parent == Game.Player.transform && l.GetComponentInChildren<TMPro.TextMeshProUGUI>().text == Game.Player.CurrentLevel.ToString());

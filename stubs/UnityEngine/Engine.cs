@@ -86,14 +86,6 @@ namespace UnityEngine
             }
         }
 
-        public static void Step(int frames = 1)
-        {
-            for (int i = 0; i < frames; i++)
-            {
-                Frame();
-            }
-        }
-
         public static void Press(Vector3 position)
         {
             Input.mousePosition = position;
@@ -125,7 +117,7 @@ namespace UnityEngine
 
         public static TerrainData TerrainData(int resolution, int layers, Vector3 size) => new TerrainData(resolution, layers, size);
 
-        private static void Frame()
+        public static void Step()
         {
             frame++;
             time += FrameTime;

@@ -50,7 +50,6 @@ namespace UnityEngine
     public struct RaycastHit
     {
         public Collider collider;
-        public float distance;
         public Transform transform => collider.transform;
     }
 
@@ -185,7 +184,7 @@ namespace UnityEngine
                 }
                 if (near <= far)
                 {
-                    hits.Add(new RaycastHit { collider = c, distance = near });
+                    hits.Add(new RaycastHit { collider = c });
                 }
             }
             return hits.ToArray();

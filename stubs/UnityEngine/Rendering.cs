@@ -221,7 +221,7 @@ namespace UnityEngine
         {
             if (x < 0 || y < 0 || x + width > alphamapWidth || y + height > alphamapHeight)
             {
-                throw new ArgumentException("Trying to access out-of-bounds terrain alphamap information.");
+                throw new ArgumentException("The alphamap block asked for lies partly off the terrain.");
             }
         }
     }

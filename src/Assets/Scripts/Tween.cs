@@ -17,7 +17,6 @@ public class Tween
         this.from = from;
         this.to = to;
         this.seconds = seconds;
-        ease = t => t;
     }
 
     public Tween Linear()
@@ -72,10 +71,13 @@ public class Tween
     {
         for (float elapsed = 0f; elapsed < seconds; elapsed += Time.deltaTime)
         {
-            onUpdate?.Invoke(from + (to - from) * ease(elapsed / seconds));
+            onUpdate(from + (to - from) * ease(elapsed / seconds));
             yield return null;
         }
-        onUpdate?.Invoke(to);
-        onFinished?.Invoke();
+        onUpdate(to);
+        if (onFinished != null)
+        {
+            onFinished();
+        }
     }
 }
