@@ -19,13 +19,15 @@ public class MatchTests : Play
         string names = System.IO.File.ReadAllText(System.IO.Path.Combine(System.AppContext.BaseDirectory, "Resources", "EnemiesInfo.txt"));
         Assert.All(Game.AllCharacters.Where(c => c != Game.Player), c => Assert.Contains(c.CharacterName + "\n", names));
         Assert.Contains("remainingTime: 00:59", Do("wait 3"));
+        Do("drag 300 0", "wait 1", "drag 0 0", "wait 1");
+        Assert.True(Game.Player.transform.forward.x > 0.99f);
     }
 
     [Fact]
     public void ClassicMatchScoresLevelsUpAndEndsWithTheLeaderboard()
     {
         Start();
-        string match = PlayLanes();
+        string match = Do("tap startButton", "wait 3") + Hunt();
         Assert.Contains("kills: Kills: 0", match);
         Assert.Contains("levelUp: Level Up!", match);
         Assert.Contains("consecutiveKillsText: First blood!", match);

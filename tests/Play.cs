@@ -60,7 +60,7 @@ public abstract class Play : IDisposable
     protected string PlayBattleHunt(System.Action eachStep = null)
     {
         string shown = Do("tap gameModesButton", "tap modeButton 3", "tap startButton", "wait 3");
-        shown += Do("drag 300 0", "wait 10", "drag 0 300", "wait 0.5", "drag -300 0", "wait 6");
+        shown += Do("drag -300 0", "wait 10", "drag 0 300", "wait 0.5", "drag 300 0", "wait 6");
         return shown + Hunt(eachStep);
     }
 

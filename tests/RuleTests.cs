@@ -22,6 +22,7 @@ public class RuleTests : Play
         StartMatchWithEnemies(22);
         List<Enemy> enemies = Object.FindObjectsOfType<Enemy>().ToList();
         Assert.Equal(22, enemies.Count);
+        Assert.Equal(100, new EnemiesInfo().GetEnemyInfos(100).Count);
         Game.Player.Score = 50;
         string[] expected = { "1st", "2nd", "3rd", "4th", "11th", "12th", "13th", "21st" };
         foreach (string rank in expected)
@@ -95,6 +96,8 @@ public class RuleTests : Play
         Assert.Contains("mowerName: " + big.CharacterName, mowed);
         Do("wait 3");
         Assert.True(player.IsAlive());
+        Assert.False(big.transform.parent.GetComponentsInChildren<TrailRenderer>().First().emitting);
+        Assert.DoesNotContain("Error:", Log.ToString());
     }
 
     [Fact]

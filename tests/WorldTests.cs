@@ -103,7 +103,9 @@ public class WorldTests : Play
         Assert.Equal(0f, data.GetAlphamaps(36, 36, 1, 1)[0, 0, 1]);
         garden.SetGrassCut(new Vector3(500f, 0f, 500f), Vector3.right, Vector3.one);
         garden.SetGrassCut(new Vector3(-500f, 0f, 0f), Vector3.right, Vector3.one);
-        Assert.Equal(64, Enumerable.Range(0, 64 * 64).Count(i => data.GetAlphamaps(0, 0, 64, 64)[i / 64, i % 64, 1] == 1f));
+        garden.SetGrassCut(garden.GetComponent<Terrain>().GetPosition() + data.size / 32f, Vector3.right, Vector3.one);
+        Assert.Equal(1f, data.GetAlphamaps(0, 0, 1, 1)[0, 0, 1]);
+        Assert.Equal(128, Enumerable.Range(0, 64 * 64).Count(i => data.GetAlphamaps(0, 0, 64, 64)[i / 64, i % 64, 1] == 1f));
 
         Do("wait 63", "tap continueButton", "wait 1");
         Assert.Equal(1f, data.GetAlphamaps(28, 28, 1, 1)[0, 0, 0]);

@@ -193,6 +193,7 @@ namespace UnityEngine
         public const float Deg2Rad = (float)(Math.PI / 180.0);
 
         public static float Clamp(float v, float min, float max) => v < min ? min : (v > max ? max : v);
+        public static int Clamp(int v, int min, int max) => v < min ? min : (v > max ? max : v);
         public static int Max(int a, int b) => Math.Max(a, b);
         public static int Min(int a, int b) => Math.Min(a, b);
         public static float Floor(float f) => (float)Math.Floor(f);

@@ -1372,7 +1372,7 @@ public class Game : Singleton
     {
         if (Level >= ranks.Count * numLevelesPerRank)
         {
-            return Level % ((ranks.Count - 1) * numLevelesPerRank);
+            return Level - (ranks.Count - 1) * numLevelesPerRank;
         }
         return Level % numLevelesPerRank;
     }

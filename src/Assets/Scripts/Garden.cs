@@ -53,7 +53,9 @@ public class Garden : MonoBehaviour
             return;
         }
 
-        float[,,] alphaMap = terrain.terrainData.GetAlphamaps(minimumX - 4, minimumY - 4, 8, 8);
+        int blockX = Mathf.Clamp(minimumX - 4, 0, terrain.terrainData.alphamapWidth - 8);
+        int blockY = Mathf.Clamp(minimumY - 4, 0, terrain.terrainData.alphamapHeight - 8);
+        float[,,] alphaMap = terrain.terrainData.GetAlphamaps(blockX, blockY, 8, 8);
 
         float[,,] alphaValues = new float[8, 8, 2]{
             {{0, 1},    {0, 1}, {0, 1}, {0, 1}, {0, 1}, {0, 1}, {0, 1}, {0, 1}},
@@ -66,7 +68,7 @@ public class Garden : MonoBehaviour
             {{0, 1},    {0, 1}, {0, 1}, {0, 1}, {0, 1}, {0, 1}, {0, 1}, {0, 1}}
         };
 
-        terrain.terrainData.SetAlphamaps(minimumX - 4, minimumY - 4, alphaValues);
+        terrain.terrainData.SetAlphamaps(blockX, blockY, alphaValues);
     }
 
     private Vector2 GetPositionInTerrain(Vector3 worldPosition)

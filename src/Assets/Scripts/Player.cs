@@ -56,7 +56,7 @@ public class Player : CharacterController
 
     protected override void FixedUpdate()
     {
-        if (isDragging)
+        if (isDragging && Input.mousePosition != initialJoystickPosition)
         {
             Vector3 joystickInputDirection = (Input.mousePosition - initialJoystickPosition).normalized;
             Vector3 desiredMove = new Vector3(joystickInputDirection.x, 0f, joystickInputDirection.y);

@@ -190,6 +190,8 @@ public class Enemy : CharacterController
 		List<Vector3> candidates = new List<Vector3>();
 		var maxCandidates = 10;
 		var candidateCounter = 0;
+		var maxAttempts = 100;
+		var attempts = 0;
 		do
 		{
 			var x = Random.Range(areaBounds.min.x, areaBounds.max.x);
@@ -202,7 +204,7 @@ public class Enemy : CharacterController
 				candidateCounter++;
 				candidates.Add(candidate);
 			}
-		} while (candidateCounter < maxCandidates);
+		} while (candidateCounter < maxCandidates && ++attempts < maxAttempts);
 
 		var smallestDistance = 100000f;
 		var closestCandidate = Vector3.zero;
@@ -243,6 +245,8 @@ public class Enemy : CharacterController
 		List<Vector3> candidates = new List<Vector3>();
 		var maxCandidates = 10;
 		var candidateCounter = 0;
+		var maxAttempts = 100;
+		var attempts = 0;
 		do
 		{
 			var x = Random.Range(mapBounds.min.x, mapBounds.max.x);
@@ -255,7 +259,7 @@ public class Enemy : CharacterController
 				candidateCounter++;
 				candidates.Add(candidate);
 			}
-		} while (candidateCounter < maxCandidates);
+		} while (candidateCounter < maxCandidates && ++attempts < maxAttempts);
 
 		var biggestDistance = 0f;
 		var farthestCandidate = Vector3.zero;
@@ -273,7 +277,7 @@ public class Enemy : CharacterController
 	
 	private bool IsACandidateTargetPoint(Vector3 candidate)
 	{
-		return !(((IsColliding && Vector3.Dot(transform.forward.normalized, candidate) >= 0f)
+		return !(((IsColliding && Vector3.Dot(transform.forward.normalized, candidate - transform.position) >= 0f)
 				  || (!IsColliding && Vector3.Distance(transform.position, candidate) < minDistance))
 				 && WillCollideWithNotMowableObject(candidate, false));
 	}

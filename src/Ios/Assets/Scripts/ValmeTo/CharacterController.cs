@@ -69,10 +69,14 @@ public class CharacterController : MonoBehaviour
     {
         if (trail != null)
         {
+            TrailRenderer stoppedTrail = trail;
             new Future(this, 1f, () =>
             {
-                oldTrail.emitting = false;
-                oldTrail = null;
+                stoppedTrail.emitting = false;
+                if (oldTrail == stoppedTrail)
+                {
+                    oldTrail = null;
+                }
             });
         }
 
@@ -465,7 +469,7 @@ public class CharacterController : MonoBehaviour
             renderer.enabled = true;
         }
         IgnoreCollisionsWithOtherCharacters(false);
-        uiObject.SetActive(true);
+        uiObject.SetActive(canShowLevel);
         alive = true;
     }
 

@@ -51,6 +51,10 @@ public class EnemiesInfo
         
         for (int i = 0; i < numEnemies; ++i)
         {
+            if (countries.Count == 0)
+            {
+                countries.AddRange(info.Keys);
+            }
             int n = UnityEngine.Random.Range(0, countries.Count);
             string country = countries[n];
 
