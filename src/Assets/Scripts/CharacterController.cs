@@ -330,8 +330,7 @@ public class CharacterController : MonoBehaviour
             colors.Add(colormaterial.color);
         }
 
-        GameObject mangleprefab = null;
-        mangleprefab = GetFXPrefabByLevel(CurrentLevel, mangleFXPrefabs);
+        GameObject mangleprefab = GetFXPrefabByLevel(CurrentLevel, mangleFXPrefabs);
         GameObject mangleFX = Instantiate(mangleprefab);
         mangleFX.transform.SetParent(mangleFXLocation, false);
         var systems = mangleFX.GetComponentsInChildren<ParticleSystem>();
@@ -446,12 +445,10 @@ public class CharacterController : MonoBehaviour
         GameObject dust = Instantiate(dustprefab);
         dust.transform.position = transform.position;
         var systems = dust.GetComponentsInChildren<ParticleSystem>();
-        int i = 0;
         foreach (var system in systems)
         {
             var m = system.main;
             m.startColor = MainColor;
-            ++i;
         }
         alive = false;
         foreach(var renderer in renderersToDisableOnMowed)

@@ -274,7 +274,7 @@ public class Game : Singleton
         // END STATE
         else if (to == "end" && from == "game")
         {
-            float newScore = GameModeSelected == EGameMode.SOLO ? (float)NumberMowedObjects / (float)TotalObjectsMap : Score;
+            float newScore = GameModeSelected == EGameMode.SOLO ? (float)NumberMowedObjects / TotalObjectsMap : Score;
             if (newScore > BestScores[GameModeSelected][currentMap])
             {
                 BestScores[GameModeSelected][currentMap] = newScore;
@@ -581,7 +581,7 @@ public class Game : Singleton
         if(previousResult.playerPosition == 0)
         {
             // Player won
-            float scoreWonPercentage = scoresSorted[0] == 0 ? 0 : (float)scoresSorted[1] / (float)scoresSorted[0];
+            float scoreWonPercentage = scoresSorted[0] == 0 ? 0 : (float)scoresSorted[1] / scoresSorted[0];
             float factor = (1f - scoreWonPercentage) * ClassicModeCheatFactor;
             if(GetNumberConsecutiveWins() == 1 && 1f - scoreWonPercentage >= PercentageToApplyFactorForSingleWin)
             {
@@ -632,7 +632,7 @@ public class Game : Singleton
         if(GetNumberConsecutiveWins() == 1)
         {
             // First win
-            float scoreWonPercentage = previousResult.leaderboard[0] == 0 ? 0 : (float)previousResult.leaderboard[1] / (float)previousResult.leaderboard[0];
+            float scoreWonPercentage = previousResult.leaderboard[0] == 0 ? 0 : (float)previousResult.leaderboard[1] / previousResult.leaderboard[0];
             // Only if the second's score is far enough behind the player's
             if (1f - scoreWonPercentage >= PercentageToApplyFactorForSingleWin)
             {

@@ -477,7 +477,7 @@ public class GameUI : Singleton
         {
             if (gameController.GameModeSelected == EGameMode.SOLO)
             {
-                float percentage = (float)gameController.NumberMowedObjects / (float)gameController.TotalObjectsMap;
+                float percentage = (float)gameController.NumberMowedObjects / gameController.TotalObjectsMap;
                 mapCompletionFill.fillAmount = percentage;
                 mapCompletionPercentage.text = string.Format("{0:P}", percentage);
 
@@ -652,7 +652,7 @@ public class GameUI : Singleton
                 break;
 
             case EGameMode.SOLO:
-                float percentage = (float)gameController.NumberMowedObjects / (float)gameController.TotalObjectsMap;
+                float percentage = (float)gameController.NumberMowedObjects / gameController.TotalObjectsMap;
                 new Tween(0.0f, percentage, 1.5f)
                     .Linear()
                     .OnUpdate((float f) => { mapCompletionEndFill.fillAmount = f; })

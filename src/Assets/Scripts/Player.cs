@@ -86,7 +86,7 @@ public class Player : CharacterController
 
         // update progress bar
         int scoreForLastLevel = CurrentLevel > 1 ? Singleton.Get<Game>().GetScoreToNextLevel(CurrentLevel - 1) : 0;
-        progressFill.fillAmount = (float)(Score - scoreForLastLevel) / (float)(Singleton.Get<Game>().GetScoreToNextLevel(CurrentLevel) - scoreForLastLevel);
+        progressFill.fillAmount = (float)(Score - scoreForLastLevel) / (Singleton.Get<Game>().GetScoreToNextLevel(CurrentLevel) - scoreForLastLevel);
     }
 
     public void OnShowScoreFloatyText(int score)

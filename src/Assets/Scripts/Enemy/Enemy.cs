@@ -311,7 +311,7 @@ public class Enemy : CharacterController
 	{
 		Vector3 pos1 = transform.position;
 		Vector3 direction = location - pos1;
-		var layer = (LayerMask) (1 << 26);
+		var layer = 1 << 26;
 		RaycastHit[] hits = Physics.RaycastAll(pos1, direction,
 			Vector3.Distance(transform.position, location), layer);
 		GameObject ret = null;

@@ -49,15 +49,11 @@ public class EnemyPointer : MonoBehaviour
 				x = Mathf.Clamp(x, 0f, 1f);
 				y = Mathf.Clamp(y, 0f, 1f);
 			}
-			var vec = new Vector3(x, y, 0f);
-			var space = bottomSpace;
-			
-			transform.localPosition = new Vector3(vec.x * size.x, Mathf.Clamp(vec.y * size.y, space, size.y), 0f);
+			transform.localPosition = new Vector3(x * size.x, Mathf.Clamp(y * size.y, bottomSpace, size.y), 0f);
 			
 			var characterPos = enemy.transform.position;
 			var player = Singleton.Get<Game>().Player;
-			var q0 = Quaternion.LookRotation(characterPos - player.gameObject.transform.position, player.gameObject.transform.up);
-			var q = q0;
+			var q = Quaternion.LookRotation(characterPos - player.gameObject.transform.position, player.gameObject.transform.up);
 			q.z = -q.y;
 			q.x = 0;
 			q.y = 0;
