@@ -164,13 +164,13 @@ public class CharacterController : MonoBehaviour
 
     void UpdateTrail()
     {
-        Vector3 pp = trailLocation.position;
-        pp.y = trailHeight;
-        trail.transform.position = pp;
+        Vector3 trailPosition = trailLocation.position;
+        trailPosition.y = trailHeight;
+        trail.transform.position = trailPosition;
         trail.emitting = alive && canMove;
         if (oldTrail != null)
         {
-            oldTrail.transform.position = pp;
+            oldTrail.transform.position = trailPosition;
             oldTrail.emitting = alive && canMove;
         }
     }
@@ -224,18 +224,18 @@ public class CharacterController : MonoBehaviour
             }
             else
             {
-                float mind = 1000;
-                Garden2 mingarden = null;
+                float minDistance = 1000;
+                Garden2 closestGarden = null;
                 foreach(var g in gardens)
                 {
                     var dist = Vector3.Distance(transform.position, g.transform.position);
-                    if(dist < mind)
+                    if(dist < minDistance)
                     {
-                        mind = dist;
-                        mingarden = g;
+                        minDistance = dist;
+                        closestGarden = g;
                     }
                 }
-                currentGarden = mingarden;
+                currentGarden = closestGarden;
             }
             if(currentGarden == null)
             {
@@ -307,11 +307,11 @@ public class CharacterController : MonoBehaviour
     
     protected virtual void OnObjectMowed(Collider collider)
     {
-        var characterTwo = collider.GetComponentInChildren<CharacterController>();
+        var mowedCharacter = collider.GetComponentInChildren<CharacterController>();
         var pickup = collider.GetComponent<PickUp>() != null ?
             collider.GetComponent<PickUp>() : collider.transform.parent.GetComponent<PickUp>();
 
-        if(characterTwo == null)
+        if(mowedCharacter == null)
         {
             if(pickup == null || (pickup != null && this as Enemy))
             {
@@ -470,13 +470,13 @@ public class CharacterController : MonoBehaviour
         alive = true;
     }
 
-    GameObject GetFXPrefabByLevel(int l, List<FXPrefabPerLevel> prefabs)
+    GameObject GetFXPrefabByLevel(int level, List<FXPrefabPerLevel> prefabs)
     {
-        foreach (var mangle in prefabs)
+        foreach (var prefabPerLevel in prefabs)
         {
-            if (l <= mangle.maxLevel)
+            if (level <= prefabPerLevel.maxLevel)
             {
-                return mangle.FXPrefab;
+                return prefabPerLevel.FXPrefab;
             }
         }
 

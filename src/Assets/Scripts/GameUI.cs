@@ -621,9 +621,9 @@ public class GameUI : Singleton
         mainScreen.SetActive(true);
     }
 
-    private void SubmitName(string arg0)
+    private void SubmitName(string name)
     {
-        gameController.SavePlayerName(arg0);
+        gameController.SavePlayerName(name);
     }
 
     public void OnLevelEnd()

@@ -42,9 +42,9 @@ public class Garden2 : MonoBehaviour
         trail.transform.SetParent(characterTransform, false);
         trail.transform.SetParent(trailContainer);
         trail.transform.rotation = Quaternion.identity;
-        Vector3 localPos = trail.transform.position;
-        localPos.y = trailPosition.y;
-        trail.transform.position = localPos;
+        Vector3 worldPosition = trail.transform.position;
+        worldPosition.y = trailPosition.y;
+        trail.transform.position = worldPosition;
 
         SetGrassCutMap(character, characterTransform.position, trail.GetComponent<Renderer>().bounds.size);
     }

@@ -91,7 +91,7 @@ public class Player : CharacterController
 
     public void OnShowScoreFloatyText(int score)
     {
-        GameObject fScore;
+        GameObject floatyPrefab;
         Vector3 floatyPosition;
         if (score == 1)
         {
@@ -116,15 +116,15 @@ public class Player : CharacterController
             float posZ = floatyScorePosition.position.z;
 
             floatyPosition = new Vector3(randomX, randomY, posZ);
-            fScore = floatyScoreSmall;
+            floatyPrefab = floatyScoreSmall;
         }
         else
         {
             floatyPosition = floatyScorePosition.position;
-            fScore = floatyScore;
+            floatyPrefab = floatyScore;
         }
 
-        GameObject floaty = GameObject.Instantiate(fScore, Camera.main.WorldToScreenPoint(floatyPosition), floatyScoreSmall.transform.rotation);
+        GameObject floaty = GameObject.Instantiate(floatyPrefab, Camera.main.WorldToScreenPoint(floatyPosition), floatyScoreSmall.transform.rotation);
 
         floaty.GetComponent<TMPro.TextMeshProUGUI>().text = string.Format("+{0}", score);
 

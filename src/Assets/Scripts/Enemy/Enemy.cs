@@ -208,7 +208,7 @@ public class Enemy : CharacterController
 
 		var smallestDistance = 100000f;
 		var closestCandidate = Vector3.zero;
-		var objectInClosestCandidateDirection = Vector3.zero;
+		var candidateWithBiggestObject = Vector3.zero;
 		var biggestLevel = 0;
 		foreach (var c in candidates)
 		{
@@ -228,13 +228,13 @@ public class Enemy : CharacterController
 					if (pickUp.level <= CurrentLevel && pickUp.level > biggestLevel)
 					{
 						biggestLevel = pickUp.level;
-						objectInClosestCandidateDirection = c;
+						candidateWithBiggestObject = c;
 					}	
 				}
 			}
 		}
 		if (biggestLevel > 0)
-			return objectInClosestCandidateDirection;
+			return candidateWithBiggestObject;
 		return closestCandidate;
 	}
 
@@ -309,10 +309,10 @@ public class Enemy : CharacterController
 
 	private GameObject GetClosestObjectInDirection(Vector3 location)
 	{
-		Vector3 pos1 = transform.position;
-		Vector3 direction = location - pos1;
+		Vector3 origin = transform.position;
+		Vector3 direction = location - origin;
 		var layer = 1 << 26;
-		RaycastHit[] hits = Physics.RaycastAll(pos1, direction,
+		RaycastHit[] hits = Physics.RaycastAll(origin, direction,
 			Vector3.Distance(transform.position, location), layer);
 		GameObject ret = null;
 		var smallest = Vector3.Distance(transform.position, location);
@@ -351,7 +351,7 @@ public class Enemy : CharacterController
 	{
 		base.OnObjectMowed(collider);
 		var objectsAround = Physics.OverlapSphere(transform.position, closeDistance);
-		Collider farthestPickupLeft = null;
+		Collider bestPickUpLeft = null;
 		var bestLevel = 0f;
 		foreach (var o in objectsAround)
 		{
@@ -361,26 +361,26 @@ public class Enemy : CharacterController
 				if (pickUp.level > bestLevel)
 				{
 					bestLevel = pickUp.level;
-					farthestPickupLeft = o;
+					bestPickUpLeft = o;
 				}
 				else if (pickUp.level == bestLevel)
 				{
-					var d1 = Vector3.Distance(transform.position, farthestPickupLeft.transform.position);
+					var d1 = Vector3.Distance(transform.position, bestPickUpLeft.transform.position);
 					var d2 = Vector3.Distance(transform.position, o.transform.position);
 					if (d2 < d1)
 					{
 						bestLevel = pickUp.level;
-						farthestPickupLeft = o;
+						bestPickUpLeft = o;
 					}
 				}
 			}
 		}
 
-		if (farthestPickupLeft != null)
+		if (bestPickUpLeft != null)
 		{
 			characterToFollow = null;
 			followingCharacter = false;
-			targetWayPoint = farthestPickupLeft.transform.position;
+			targetWayPoint = bestPickUpLeft.transform.position;
 			targetWayPoint.y = transform.position.y;
 		}
 		else
