@@ -360,17 +360,17 @@ public class Game : Singleton
         Debug.Log("NumberPlaysBeforeInterstitials " + NumberPlaysBeforeInterstitials);
 
         GameDuration = gameDuration;
-        float durationClassic = RemoteSettings.GetFloat("DurationClassic", gameDuration[0]);
-        float durationSolo = RemoteSettings.GetFloat("DurationSolo", gameDuration[1]);
-        float durationBattle = RemoteSettings.GetFloat("DurationBattle", gameDuration[2]);
-        GameDuration[0] = durationClassic;
-        GameDuration[1] = durationSolo;
-        GameDuration[2] = durationBattle;
-        Debug.Log("DurationClassic " + GameDuration[0]);
-        Debug.Log("DurationSolo " + GameDuration[1]);
-        Debug.Log("DurationBattle " + GameDuration[2]);
+        float durationClassic = RemoteSettings.GetFloat("DurationClassic", gameDuration[(int)EGameMode.CLASSIC]);
+        float durationSolo = RemoteSettings.GetFloat("DurationSolo", gameDuration[(int)EGameMode.SOLO]);
+        float durationBattle = RemoteSettings.GetFloat("DurationBattle", gameDuration[(int)EGameMode.BATTLE]);
+        GameDuration[(int)EGameMode.CLASSIC] = durationClassic;
+        GameDuration[(int)EGameMode.SOLO] = durationSolo;
+        GameDuration[(int)EGameMode.BATTLE] = durationBattle;
+        Debug.Log("DurationClassic " + GameDuration[(int)EGameMode.CLASSIC]);
+        Debug.Log("DurationSolo " + GameDuration[(int)EGameMode.SOLO]);
+        Debug.Log("DurationBattle " + GameDuration[(int)EGameMode.BATTLE]);
 
-        ClassicModeInitialExtraPercentage = RemoteSettings.GetFloat("ClassicModeInitialExtraPercentage", cheatSettings[0].extraScorePercentage);
+        ClassicModeInitialExtraPercentage = RemoteSettings.GetFloat("ClassicModeInitialExtraPercentage", cheatSettings[(int)EGameMode.CLASSIC].extraScorePercentage);
         Debug.Log("ClassicModeInitialExtraPercentage " + ClassicModeInitialExtraPercentage);
 
         ClassicModeCheatFactor = RemoteSettings.GetFloat("ClassicModeCheatFactor", classicModeCheatFactor);
@@ -388,9 +388,9 @@ public class Game : Singleton
         ClassicModeCheatUseLinear = RemoteSettings.GetBool("ClassicModeCheatUseLinear", classicModeCheatUseLinear);
         Debug.Log("ClassicModeCheatUseLinear " + ClassicModeCheatUseLinear);
 
-        CheatSettings classicCheatSettings = cheatSettings[0];
+        CheatSettings classicCheatSettings = cheatSettings[(int)EGameMode.CLASSIC];
         classicCheatSettings.extraScorePercentage = PlayerPrefs.GetFloat("PreviousClassicExtraPercentageScore", ClassicModeInitialExtraPercentage);
-        cheatSettings[0] = classicCheatSettings;
+        cheatSettings[(int)EGameMode.CLASSIC] = classicCheatSettings;
 
         string stringLevelOrder = string.Join(",", levelOrder.Select(item => item.ToString()).ToArray());
         stringLevelOrder = RemoteSettings.GetString("LevelOrder", stringLevelOrder);
@@ -575,7 +575,7 @@ public class Game : Singleton
         }
         ResultsClassicMode previousResult = PreviousClassicResults[PreviousClassicResults.Count - 1];
         List<int> scoresSorted = previousResult.leaderboard;
-        CheatSettings classicCheatSettings = cheatSettings[0];
+        CheatSettings classicCheatSettings = cheatSettings[(int)EGameMode.CLASSIC];
 
         // Recalculated past the value to calculate next state, so the remote value is set next excecution.
         if(previousResult.playerPosition == 0)
@@ -604,8 +604,8 @@ public class Game : Singleton
             classicCheatSettings.extraScorePercentage =
                 Mathf.Clamp(classicCheatSettings.extraScorePercentage - factor, MinExtraPercentage, MaxExtraPercentage);
         }
-        Debug.Log("Previous extra score percentage: " + cheatSettings[0].extraScorePercentage + " new: " + classicCheatSettings.extraScorePercentage);
-        cheatSettings[0] = classicCheatSettings;
+        Debug.Log("Previous extra score percentage: " + cheatSettings[(int)EGameMode.CLASSIC].extraScorePercentage + " new: " + classicCheatSettings.extraScorePercentage);
+        cheatSettings[(int)EGameMode.CLASSIC] = classicCheatSettings;
     }
 
     private bool NeedToRecalculateExtraScorePercentageCheat()
@@ -666,7 +666,7 @@ public class Game : Singleton
         }
         ResultsClassicMode previousResult = PreviousClassicResults[PreviousClassicResults.Count - 1];
         List<int> scoresSorted = previousResult.leaderboard;
-        CheatSettings classicCheatSettings = cheatSettings[0];
+        CheatSettings classicCheatSettings = cheatSettings[(int)EGameMode.CLASSIC];
 
         // Recalculated past the value to calculate next state, so the remote value is set next excecution.
         float increaseDecreaseFactor = (MaxExtraPercentage - MinExtraPercentage) / 10;
@@ -677,8 +677,8 @@ public class Game : Singleton
         }
         classicCheatSettings.extraScorePercentage =
             Mathf.Clamp(classicCheatSettings.extraScorePercentage + increaseDecreaseFactor, MinExtraPercentage, MaxExtraPercentage);
-        Debug.Log("Previous extra score percentage: " + cheatSettings[0].extraScorePercentage + " new: " + classicCheatSettings.extraScorePercentage);
-        cheatSettings[0] = classicCheatSettings;
+        Debug.Log("Previous extra score percentage: " + cheatSettings[(int)EGameMode.CLASSIC].extraScorePercentage + " new: " + classicCheatSettings.extraScorePercentage);
+        cheatSettings[(int)EGameMode.CLASSIC] = classicCheatSettings;
     }
 
     private bool NeedToRecalculateExtraScorePercentageCheatLinear()
@@ -1301,7 +1301,7 @@ public class Game : Singleton
         PreviousClassicResults[PreviousClassicResults.Count - 1] = result;
 
         PlayerPrefs.SetString("PreviousClassicResults", ConvertPreviousResultsToString());
-        PlayerPrefs.SetFloat("PreviousClassicExtraPercentageScore", cheatSettings[0].extraScorePercentage);
+        PlayerPrefs.SetFloat("PreviousClassicExtraPercentageScore", cheatSettings[(int)EGameMode.CLASSIC].extraScorePercentage);
         PlayerPrefs.Save();
     }
 
